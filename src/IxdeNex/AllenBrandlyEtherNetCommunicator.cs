@@ -120,10 +120,10 @@ namespace IxdeNex
                     object data = null;
                     for (int i = 0; i < 5; i++)
                     {
-                        T content = Read<T>(address);
+                        T content = value is Array array ? (T)Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
                         builder.AppendLine(string.Format(CommunicationInfoMessage.WriteAfterRead, address, content));
                         data = content;
-                        if (content.Equals(value))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(content, value))
                         {
                             builder.AppendLine(string.Format(CommunicationInfoMessage.WriteAndReadCheckSuccess, address, value, content));
                             return true;
@@ -562,11 +562,11 @@ namespace IxdeNex
                 case TypeCode.Int16:
                     return plc.Wait(address, Convert.ToInt16(value), readInterval, waitTimeout);
                 case TypeCode.Int32:
-                    return plc.Wait(address, Convert.ToInt16(value), readInterval, waitTimeout);
+                    return plc.Wait(address, Convert.ToInt32(value), readInterval, waitTimeout);
                 case TypeCode.UInt16:
-                    return plc.Wait(address, Convert.ToInt16(value), readInterval, waitTimeout);
+                    return plc.Wait(address, Convert.ToUInt16(value), readInterval, waitTimeout);
                 case TypeCode.UInt32:
-                    return plc.Wait(address, Convert.ToInt16(value), readInterval, waitTimeout);
+                    return plc.Wait(address, Convert.ToUInt32(value), readInterval, waitTimeout);
             }
             throw new NotSupportedException();
         }

@@ -81,10 +81,10 @@ namespace IxdeNex
                     object readData = null;
                     for (int i = 0; i < 5; i++)
                     {
-                        T result = Read<T>(address);
+                        T result = value is Array array ? (T)Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
                         sbResult.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{result}】");
                         readData = result;
-                        if (result.Equals(value))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(result, value))
                         {
                             sbResult.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{value}】，读取的数据：【{result}】");
                             return true;

@@ -53,6 +53,16 @@ namespace IxdeNex.Tests
 
         [Theory]
         [MemberData(nameof(Communicators.All), MemberType = typeof(Communicators))]
+        public void Array_WriteThenRead(string kind)
+        {
+            using BaseCommunicator communicator = Connect(kind);
+            string address = Communicators.Address(kind);
+            Assert.True(communicator.Write<short>(address, new short[] { 1, 2, 3 }));
+            Assert.Equal(new short[] { 1, 2, 3 }, communicator.Read<short>(address, 3));
+        }
+
+        [Theory]
+        [MemberData(nameof(Communicators.All), MemberType = typeof(Communicators))]
         public void ByTypeName_WriteObjThenReadAsObj(string kind)
         {
             using BaseCommunicator communicator = Connect(kind);
@@ -123,6 +133,8 @@ namespace IxdeNex.Tests
             string address = Communicators.Address(kind);
             Assert.True(communicator.Write<short>(address, 10));
             Assert.True(communicator.Wait<short>(address, 10, 1000, 10).IsSuccess);
+            Assert.True(communicator.Write(address, 70000));
+            Assert.True(communicator.Wait<int>(address, 10, 500, 70000).IsSuccess);
             DateTime start = DateTime.Now;
             OperateResult<TimeSpan> result = communicator.Wait<short>(address, 10, 200, 11);
             Assert.False(result.IsSuccess);
@@ -138,7 +150,9 @@ namespace IxdeNex.Tests
             string address = Communicators.Address(kind);
             Assert.True(communicator.Write(address, 4321));
             string folder = AppDomain.CurrentDomain.BaseDirectory + "Log_PLCReadWrite\\" + name;
-            Assert.Contains(Directory.GetFiles(folder), file => File.ReadAllText(file).Contains($"数据写入，地址：【{address}】，写入的数据：【4321】"));
+            string log = string.Concat(Directory.GetFiles(folder).Select(File.ReadAllText));
+            Assert.Contains($"数据写入，地址：【{address}】，写入的数据：【4321】", log);
+            Assert.Contains($"数据写入后读取，地址：【{address}】，读取的数据：【4321】", log);
         }
 
         [Theory]

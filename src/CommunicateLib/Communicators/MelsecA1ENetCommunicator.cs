@@ -78,10 +78,10 @@ namespace IxdeNex
                         object objActual = null;
                         for (int i = 0; i < 5; i++)
                         {
-                            T actValue = Read<T>(address);
+                            T actValue = value is Array array ? (T)Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
                             sb.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{actValue}】");
                             objActual = actValue;
-                            if (actValue.Equals(value))
+                            if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(actValue, value))
                             {
                                 sb.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{value}】，读取的数据：【{actValue}】");
                                 return true;
@@ -381,11 +381,11 @@ namespace IxdeNex
                 case TypeCode.Int16:
                     return plc.Wait(address, Convert.ToInt16(value), readInterval, waitTimeout);
                 case TypeCode.Int32:
-                    return plc.Wait(address, Convert.ToInt16(value), readInterval, waitTimeout);
+                    return plc.Wait(address, Convert.ToInt32(value), readInterval, waitTimeout);
                 case TypeCode.UInt16:
-                    return plc.Wait(address, Convert.ToInt16(value), readInterval, waitTimeout);
+                    return plc.Wait(address, Convert.ToUInt16(value), readInterval, waitTimeout);
                 case TypeCode.UInt32:
-                    return plc.Wait(address, Convert.ToInt16(value), readInterval, waitTimeout);
+                    return plc.Wait(address, Convert.ToUInt32(value), readInterval, waitTimeout);
                 default:
                     throw new NotSupportedException();
             }

@@ -143,10 +143,10 @@ namespace IxdeNex
                     object readAfterWrite = null;
                     for (int i = 0; i < 5; i++)
                     {
-                        T readData = this.Read<T>(address);
-                        logMessage.AppendLine($"数据写入后读取，地址：【{readData}】，读取的数据：【{value}】");
+                        T readData = value is Array array ? (T)this.Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : this.Read<T>(address);
+                        logMessage.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{readData}】");
                         readAfterWrite = readData;
-                        if (readData.Equals(value))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(readData, value))
                         {
                             logMessage.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{value}】，读取的数据：【{readData}】");
                             return true;

@@ -96,10 +96,10 @@ namespace IxdeNex
                     object result = null;
                     for (int i = 0; i < 5; i++)
                     {
-                        var readResult = Read<T>(address);
+                        var readResult = value is Array array ? (T)Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
                         sb.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{readResult}】");
                         result = readResult;
-                        if (readResult.Equals(value))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(readResult, value))
                         {
                             sb.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{value}】，读取的数据：【{readResult}】");
                             return true;
