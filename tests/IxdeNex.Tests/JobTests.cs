@@ -79,6 +79,7 @@ namespace IxdeNex.Tests
             string address = Communicators.Address(kind);
             Assert.Equal(CommunicationErrorType.TypeError, Assert.Throws<CommunicationException>(() => communicator.WriteObj(address, "lreal", "1")).ErrorType);
             Assert.Equal(CommunicationErrorType.TypeError, Assert.Throws<CommunicationException>(() => communicator.WriteObj(address, "dint", "abc")).ErrorType);
+            Assert.Equal(CommunicationErrorType.TypeError, Assert.Throws<CommunicationException>(() => communicator.ReadAsObj(address, "lreal")).ErrorType);
         }
 
         [Theory]
@@ -157,11 +158,12 @@ namespace IxdeNex.Tests
 
         [Theory]
         [MemberData(nameof(Communicators.All), MemberType = typeof(Communicators))]
-        public void Read_AfterPlcStopped_Throws(string kind)
+        public void ReadAndWrite_AfterPlcStopped_Throw(string kind)
         {
             using BaseCommunicator communicator = Connect(kind);
             _server.Dispose();
             Assert.Throws<CommunicationException>(() => communicator.Read<short>(Communicators.Address(kind)));
+            Assert.Throws<CommunicationException>(() => communicator.Write<short>(Communicators.Address(kind), 1));
         }
     }
 }
