@@ -85,7 +85,7 @@ namespace HslCommunication.Core.Net
             return ping.Send(IpAddress).Status;
         }
 
-        private static OperateResult<TOut> Then<TIn, TOut>(OperateResult<TIn> result, Func<TIn, TOut> convert)
+        protected static OperateResult<TOut> Then<TIn, TOut>(OperateResult<TIn> result, Func<TIn, TOut> convert)
             => result.IsSuccess ? OperateResult.CreateSuccessResult(convert(result.Content)) : OperateResult.CreateFailedResult<TOut>(result);
 
         /// <summary>

@@ -44,8 +44,7 @@ namespace HslCommunication.Profinet.Siemens
             {
                 return ReadString(match.Groups[1].Value, length);
             }
-            OperateResult<byte[]> read = Read(match.Groups[1].Value, length);
-            return read.IsSuccess ? OperateResult.CreateSuccessResult(Convert.ToHexString(read.Content)) : OperateResult.CreateFailedResult<string>(read);
+            return Then(Read(match.Groups[1].Value, length), Convert.ToHexString);
         }
     }
 }
