@@ -332,7 +332,7 @@ namespace IxdeNex
                     case TypeCode.Char:
                         if (length > 1)
                         {
-                            return (char)GetContent<byte[]>(plc.Read(address, (ushort)length), address);
+                            return Array.ConvertAll((byte[])GetContent<byte[]>(plc.Read(address, (ushort)length), address), b => (char)b);
                         }
                         else
                         {
@@ -490,7 +490,8 @@ namespace IxdeNex
         public override T[] Read<T>(string address, ushort length)
         {
             var type = typeof(T);
-            return (T[])Read(address, (Type.GetTypeCode(type)), length);
+            object data = Read(address, (Type.GetTypeCode(type)), length);
+            return data as T[] ?? new[] { (T)data };
         }
         /// <summary>
         /// 以对象类型的结果读取值类型数据

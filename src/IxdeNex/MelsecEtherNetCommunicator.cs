@@ -224,11 +224,11 @@ namespace IxdeNex
                     case TypeCode.Char:
                         if (length > 1)
                         {
-                            return GetContent(plc.Read(address, length), address);
+                            return Array.ConvertAll((byte[])GetContent(plc.Read(address, length), address), b => (char)b);
                         }
                         else
                         {
-                            return GetContent(plc.ReadByte(address), address);
+                            return (char)(byte)GetContent(plc.ReadByte(address), address);
                         }
                     case TypeCode.Int16:
                         if (length > 1)
@@ -396,7 +396,8 @@ namespace IxdeNex
         public override T[] Read<T>(string address, ushort length)
         {
             var type = typeof(T);
-            return (T[])Read(address, Type.GetTypeCode(type), length);
+            object data = Read(address, Type.GetTypeCode(type), length);
+            return data as T[] ?? new[] { (T)data };
         }
 
         public override object ReadAsObj(string address, string dataType)

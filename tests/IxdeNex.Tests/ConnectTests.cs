@@ -16,6 +16,13 @@ namespace IxdeNex.Tests
 
         [Theory]
         [MemberData(nameof(Communicators.All), MemberType = typeof(Communicators))]
+        public void Dispose_WithoutConnect_DoesNotThrow(string kind)
+        {
+            Communicators.Create(kind, "127.0.0.1", 102).Dispose();
+        }
+
+        [Theory]
+        [MemberData(nameof(Communicators.All), MemberType = typeof(Communicators))]
         public void Connect_NothingListening_ReturnsFalse(string kind)
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

@@ -38,13 +38,12 @@ namespace IxdeNex.Tests
             RoundTrip(communicator, address, 4000000000u);
             RoundTrip(communicator, address, 3.25f);
             RoundTrip(communicator, address, true);
+            RoundTrip(communicator, address, (byte)200);
+            RoundTrip(communicator, address, 'Q');
         }
 
         [Theory]
-        [InlineData("Siemens")]
-        [InlineData("AllenBradley")]
-        [InlineData("MelsecCip")]
-        [InlineData("MelsecA1E")]
+        [MemberData(nameof(Communicators.All), MemberType = typeof(Communicators))]
         public void String_WriteThenRead(string kind)
         {
             using BaseCommunicator communicator = Connect(kind);
@@ -59,6 +58,14 @@ namespace IxdeNex.Tests
             string address = Communicators.Address(kind);
             Assert.True(communicator.Write<short>(address, new short[] { 1, 2, 3 }));
             Assert.Equal(new short[] { 1, 2, 3 }, communicator.Read<short>(address, 3));
+            Assert.Equal(new short[] { 1 }, communicator.Read<short>(address, 1));
+            Assert.True(communicator.Write(address, "OK"));
+            Assert.Equal(new[] { "OK" }, communicator.Read<string>(address, 2));
+            if (kind is "ModbusTcp" or "MelsecA1E")
+            {
+                Assert.True(communicator.Write<ushort>(address, new ushort[] { 'O', 'K' }));
+            }
+            Assert.Equal(new[] { 'O', 'K' }, communicator.Read<char>(address, 2));
         }
 
         [Theory]

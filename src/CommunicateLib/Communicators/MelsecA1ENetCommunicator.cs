@@ -253,6 +253,24 @@ namespace IxdeNex
                         {
                             return GetContent(plc.ReadString(address, 0), address);
                         }
+                    case TypeCode.Byte:
+                        if (length > 1)
+                        {
+                            return GetContent(plc.Read(address, length), address);
+                        }
+                        else
+                        {
+                            return (byte)(short)GetContent(plc.ReadInt16(address), address);
+                        }
+                    case TypeCode.Char:
+                        if (length > 1)
+                        {
+                            return Array.ConvertAll((ushort[])GetContent(plc.ReadUInt16(address, length), address), u => (char)u);
+                        }
+                        else
+                        {
+                            return (char)(ushort)GetContent(plc.ReadUInt16(address), address);
+                        }
                     default:
                         throw new CommunicationException($"数据类型错误，未定义该PLC数据类型：【{typeCode.ToString()}】，地址：【{address}】", CommunicationErrorType.TypeError);
                 }
@@ -356,7 +374,8 @@ namespace IxdeNex
         public override T[] Read<T>(string address, ushort length)
         {
             var tp = typeof(T);
-            return (T[])Read(address, Type.GetTypeCode(tp), length);
+            object data = Read(address, Type.GetTypeCode(tp), length);
+            return data as T[] ?? new[] { (T)data };
         }
         public override object ReadAsObj(string address, string dataType)
         {

@@ -314,9 +314,9 @@ namespace IxdeNex
                         {
                             return GetContent<bool>(plc.ReadBool(address), address);
                         }
-                    case TypeCode.Byte: return GetContent<byte[]>(plc.Read(address, length), address);
-                    case TypeCode.String: return GetContent<String>(plc.ReadString(address, length), address);
-                    case TypeCode.Char: return (Char[])GetContent<byte[]>(plc.Read(address, length), address);
+                    case TypeCode.Byte: return length > 1 ? GetContent<byte[]>(plc.Read(address, length), address) : (byte)(Int16)GetContent<Int16>(plc.ReadInt16(address), address);
+                    case TypeCode.String: return GetContent<String>(plc.ReadString(address, length > 1 ? length : (ushort)0), address);
+                    case TypeCode.Char: return length > 1 ? Array.ConvertAll((UInt16[])GetContent<UInt16[]>(plc.ReadUInt16(address, length), address), u => (Char)u) : (Char)(UInt16)GetContent<UInt16>(plc.ReadUInt16(address), address);
                     default: throw new CommunicationException($"数据类型错误，未定义该PLC数据类型：【{typeCode.ToString()}】，地址：【{address}】", CommunicationErrorType.TypeError);
                 }
             }
@@ -455,7 +455,8 @@ namespace IxdeNex
         public override T[] Read<T>(string address, ushort length)
         {
             Type type = typeof(T);
-            return (T[])this.Read(address, Type.GetTypeCode(type), length);
+            object data = this.Read(address, Type.GetTypeCode(type), length);
+            return data as T[] ?? new[] { (T)data };
         }
 
         /// <summary>

@@ -250,7 +250,7 @@ namespace IxdeNex
                         }
 
                     case TypeCode.String:
-                        return GetContent<string>(plc.ReadString(address, length), address);
+                        return GetContent<string>(plc.ReadString(address, length > 1 ? length : (ushort)0), address);
 
                     case TypeCode.Char:
                         if (length > 1)
@@ -387,7 +387,8 @@ namespace IxdeNex
         public override T[] Read<T>(string address, ushort length)
         {
             Type type = typeof(T);
-            return (T[])this.Read(address, Type.GetTypeCode(type), length);
+            object data = this.Read(address, Type.GetTypeCode(type), length);
+            return data as T[] ?? new[] { (T)data };
         }
 
         public override object ReadAsObj(string address, string dataType)
