@@ -81,10 +81,10 @@ namespace IxdeNex
                     object readData = null;
                     for (int i = 0; i < 5; i++)
                     {
-                        T result = value is Array array ? (T)Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
+                        object result = value is Array array ? Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
                         sbResult.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{result}】");
                         readData = result;
-                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(result, value))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(result, value is Array { Length: 1 } one ? one.GetValue(0) : value))
                         {
                             sbResult.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{value}】，读取的数据：【{result}】");
                             return true;
@@ -275,6 +275,15 @@ namespace IxdeNex
                         else
                         {
                             return GetContent(plc.ReadFloat(address), address);
+                        }
+                    case TypeCode.Double:
+                        if (length > 1)
+                        {
+                            return GetContent(plc.ReadDouble(address, length), address);
+                        }
+                        else
+                        {
+                            return GetContent(plc.ReadDouble(address), address);
                         }
                     case TypeCode.String:
                         if (length > 1)

@@ -114,10 +114,10 @@ namespace IxdeNex
                     object data = null;
                     for (int i = 0; i < 5; i++)
                     {
-                        T content = value is Array array ? (T)Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
+                        object content = value is Array array ? Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
                         builder.AppendLine(string.Format(CommunicationInfoMessage.WriteAfterRead,address, content ));
                         data = content;
-                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(content, value))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(content, value is Array { Length: 1 } one ? one.GetValue(0) : value))
                         {
                             builder.AppendLine(string.Format(CommunicationInfoMessage.WriteAndReadCheckSuccess,address, value, content));
                             return true;
@@ -293,6 +293,16 @@ namespace IxdeNex
                         else
                         {
                             return (float)GetContent<float>(plc.ReadFloat(address), address);
+                        }
+
+                    case TypeCode.Double:
+                        if (length > 1)
+                        {
+                            return (double[])GetContent<double[]>(plc.ReadDouble(address, (ushort)length), address);
+                        }
+                        else
+                        {
+                            return (double)GetContent<double>(plc.ReadDouble(address), address);
                         }
                         
                     case TypeCode.Boolean:

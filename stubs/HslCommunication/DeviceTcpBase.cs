@@ -162,6 +162,10 @@ namespace HslCommunication.Core.Net
 
         public OperateResult<float[]> ReadFloat(string address, ushort length) => ReadValues<float>(address, length);
 
+        public OperateResult<double> ReadDouble(string address) => ReadValue<double>(address);
+
+        public OperateResult<double[]> ReadDouble(string address, ushort length) => ReadValues<double>(address, length);
+
         public OperateResult<bool> ReadBool(string address) => Then(ReadBool(address, 1), values => values[0]);
 
         /// <summary>

@@ -59,6 +59,8 @@ namespace IxdeNex.Tests
             Assert.True(communicator.Write<short>(address, new short[] { 1, 2, 3 }));
             Assert.Equal(new short[] { 1, 2, 3 }, communicator.Read<short>(address, 3));
             Assert.Equal(new short[] { 1 }, communicator.Read<short>(address, 1));
+            Assert.True(communicator.Write<short>(address, new short[] { 4 }));
+            Assert.True(communicator.Write<double>(address, new double[] { 1.5, 2.5 }));
             Assert.True(communicator.Write(address, "OK"));
             Assert.Equal(new[] { "OK" }, communicator.Read<string>(address, 2));
             if (kind is "ModbusTcp" or "MelsecA1E")

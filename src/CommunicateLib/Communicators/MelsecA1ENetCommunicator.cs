@@ -78,10 +78,10 @@ namespace IxdeNex
                         object objActual = null;
                         for (int i = 0; i < 5; i++)
                         {
-                            T actValue = value is Array array ? (T)Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
+                            object actValue = value is Array array ? Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
                             sb.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{actValue}】");
                             objActual = actValue;
-                            if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(actValue, value))
+                            if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(actValue, value is Array { Length: 1 } one ? one.GetValue(0) : value))
                             {
                                 sb.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{value}】，读取的数据：【{actValue}】");
                                 return true;
@@ -232,6 +232,15 @@ namespace IxdeNex
                         else
                         {
                             return GetContent(plc.ReadFloat(address), address);
+                        }
+                    case TypeCode.Double:
+                        if (length > 1)
+                        {
+                            return GetContent(plc.ReadDouble(address, length), address);
+                        }
+                        else
+                        {
+                            return GetContent(plc.ReadDouble(address), address);
                         }
 
                     case TypeCode.Boolean:

@@ -143,10 +143,10 @@ namespace IxdeNex
                     object readAfterWrite = null;
                     for (int i = 0; i < 5; i++)
                     {
-                        T readData = value is Array array ? (T)this.Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : this.Read<T>(address);
+                        object readData = value is Array array ? this.Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : this.Read<T>(address);
                         logMessage.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{readData}】");
                         readAfterWrite = readData;
-                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(readData, value))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(readData, value is Array { Length: 1 } one ? one.GetValue(0) : value))
                         {
                             logMessage.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{value}】，读取的数据：【{readData}】");
                             return true;
@@ -305,6 +305,7 @@ namespace IxdeNex
                         {
                             return GetContent<Single>(plc.ReadFloat(address), address);
                         }
+                    case TypeCode.Double: return length > 1 ? GetContent<Double[]>(plc.ReadDouble(address, length), address) : GetContent<Double>(plc.ReadDouble(address), address);
                     case TypeCode.Boolean:
                         if (length > 1)
                         {

@@ -96,10 +96,10 @@ namespace IxdeNex
                     object result = null;
                     for (int i = 0; i < 5; i++)
                     {
-                        var readResult = value is Array array ? (T)Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
+                        object readResult = value is Array array ? Read(address, Type.GetTypeCode(array.GetType().GetElementType()), (ushort)array.Length) : Read<T>(address);
                         sb.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{readResult}】");
                         result = readResult;
-                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(readResult, value))
+                        if (System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(readResult, value is Array { Length: 1 } one ? one.GetValue(0) : value))
                         {
                             sb.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{value}】，读取的数据：【{readResult}】");
                             return true;
@@ -228,6 +228,15 @@ namespace IxdeNex
                         else
                         {
                             return GetContent<float>(plc.ReadFloat(address), address);
+                        }
+                    case TypeCode.Double:
+                        if (length > 1)
+                        {
+                            return GetContent<double[]>(plc.ReadDouble(address, length), address);
+                        }
+                        else
+                        {
+                            return GetContent<double>(plc.ReadDouble(address), address);
                         }
                     case TypeCode.Boolean:
                         if (length > 1)
