@@ -524,7 +524,7 @@ namespace IxdeNex
         {
             try
             {
-                return this.plc.ReadCustomer<T>(address).Content;
+                return (T)GetContent(this.plc.ReadCustomer<T>(address), address);
             }
             catch (Exception ex)
             {
@@ -661,7 +661,7 @@ namespace IxdeNex
                             {
                                 var value1 = propertyInfos[j].GetValue(value);
                                 var value2 = propertyInfos[j].GetValue(content);
-                                if (!value1.Equals(value2))
+                                if (!System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(value1, value2))
                                 {
                                     break;
                                 }

@@ -418,7 +418,7 @@ namespace IxdeNex
         {
             try
             {
-                return plc.ReadCustomer<T>(address).Content;
+                return (T)GetContent(plc.ReadCustomer<T>(address), address);
             }
             catch (Exception ex)
             {
@@ -512,7 +512,7 @@ namespace IxdeNex
                             {
                                 var pv1 = pis[ii].GetValue(value);
                                 var pv2 = pis[ii].GetValue(content);
-                                if (!pv1.Equals(pv2))
+                                if (!System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(pv1, pv2))
                                 {
                                     break;
                                 }

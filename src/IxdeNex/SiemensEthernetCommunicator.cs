@@ -494,7 +494,7 @@ namespace IxdeNex
         {
             try
             {
-                T res=plc.ReadCustomer<T>(address).Content;
+                T res=(T)GetContent(plc.ReadCustomer<T>(address), address);
                 PropertyInfo[] properties= typeof(T).GetProperties();
                 foreach (var property in properties)
                 {
@@ -654,7 +654,7 @@ namespace IxdeNex
                             {
                                 var value1 = propertyInfos[j].GetValue(value);
                                 var value2 = propertyInfos[j].GetValue(content);
-                                if (!value1.Equals(value2))
+                                if (!System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(value1, value2))
                                 {
                                     break;
                                 }

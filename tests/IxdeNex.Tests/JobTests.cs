@@ -109,15 +109,18 @@ namespace IxdeNex.Tests
 
             public short Count { get; set; }
 
-            public ushort ReadCount => 10;
+            public byte[] Code { get; set; }
+
+            public ushort ReadCount => 12;
 
             public void ParseSource(byte[] Content)
             {
                 Name = Encoding.ASCII.GetString(Content, 0, 8).TrimEnd('\0');
                 Count = BitConverter.ToInt16(Content, 8);
+                Code = Content[10..12];
             }
 
-            public byte[] ToSource() => Encoding.ASCII.GetBytes(Name.PadRight(8, '\0')).Concat(BitConverter.GetBytes(Count)).ToArray();
+            public byte[] ToSource() => Encoding.ASCII.GetBytes(Name.PadRight(8, '\0')).Concat(BitConverter.GetBytes(Count)).Concat(Code).ToArray();
         }
 
         [Theory]
@@ -129,10 +132,13 @@ namespace IxdeNex.Tests
         {
             using BaseCommunicator communicator = Connect(kind);
             string address = Communicators.Address(kind);
-            Assert.True(communicator.WriteCustomer(address, new Recipe { Name = "Pump", Count = 7 }));
+            Assert.True(communicator.WriteCustomer(address, new Recipe { Name = "Pump", Count = 7, Code = new byte[] { 3, 4 } }));
             Recipe read = communicator.ReadCustomer<Recipe>(address);
             Assert.Equal("Pump", read.Name);
             Assert.Equal(7, read.Count);
+            Assert.Equal(new byte[] { 3, 4 }, read.Code);
+            _server.Dispose();
+            Assert.Throws<CommunicationException>(() => communicator.ReadCustomer<Recipe>(address));
         }
 
         [Theory]

@@ -394,7 +394,7 @@ namespace IxdeNex
         {
             try
             {
-                return plc.ReadCustomer<T>(address).Content;
+                return (T)GetContent(plc.ReadCustomer<T>(address), address);
             }
             catch (Exception ex)
             {
@@ -468,7 +468,7 @@ namespace IxdeNex
                             {
                                 var v1 = propertyList[j].GetValue(value);
                                 var v2 = propertyList[j].GetValue(actValue);
-                                if (!v1.Equals(v2))
+                                if (!System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(v1, v2))
                                 {
                                     break;
                                 }
