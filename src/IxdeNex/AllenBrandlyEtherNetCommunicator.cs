@@ -365,9 +365,10 @@ namespace IxdeNex
 
         private void Ping()
         {
+            var client = plc;
             Task.Run(() =>
             {
-                while (_isPing)
+                while (_isPing && client == plc)
                 {
                     try
                     {
@@ -380,6 +381,10 @@ namespace IxdeNex
                         {
                             _connected = false;
                         }
+                    }
+                    catch (Exception)
+                    {
+                        _connected = false;
                     }
                     finally
                     {
@@ -400,6 +405,7 @@ namespace IxdeNex
         {
             try
             {
+                this.plc?.Dispose();
                 //使用TCP/IP方式连接PLC
                 this.plc = new AllenBradleyNet()
                 {
@@ -419,6 +425,7 @@ namespace IxdeNex
                     LogNet.WriteError(Name, $"PLC连接失败，IP：【{_ipAddress}】，Port：【{_port}】，错误信息：【{operateResult.Message}】");
                 }
 
+                _isPing = true;
                 Ping();
                 return operateResult.IsSuccess;
             }
@@ -448,6 +455,7 @@ namespace IxdeNex
             finally
             {
                 _connected = false;
+                _isPing = false;
             }
         }
 

@@ -313,9 +313,10 @@ namespace IxdeNex
         /// </summary>
         private void Ping()
         {
+            var client = plc;
             Task.Run(() =>
             {
-                while (_isPing)
+                while (_isPing && client == plc)
                 {
                     try
                     {
@@ -329,6 +330,10 @@ namespace IxdeNex
                             _connected = false;
                         }
                     }
+                    catch (Exception)
+                    {
+                        _connected = false;
+                    }
                     finally
                     {
                         Thread.Sleep(100);
@@ -341,6 +346,7 @@ namespace IxdeNex
         {
             try
             {
+                plc?.Dispose();
                 plc = new MelsecCipNet() { IpAddress = _ipAddress, Port = _port };
                 var result = plc.ConnectServer();
                 _connected = result.IsSuccess;
@@ -352,6 +358,7 @@ namespace IxdeNex
                 {
                     LogNet.WriteError(Name, $"PLC连接失败，IP：【{_ipAddress}】，Port：【{_port}】，错误信息：【{result.Message}】");
                 }
+                _isPing = true;
                 Ping();
                 return result.IsSuccess;
             }
@@ -375,6 +382,7 @@ namespace IxdeNex
             finally
             {
                 _connected = false;
+                _isPing = false;
             }
         }
 

@@ -368,6 +368,7 @@ namespace IxdeNex
         {
             try
             {
+                this.plc?.Dispose();
                 //使用TCP/IP方式连接PLC
                 this.plc = new SiemensS7Net(SiemensPLCS.S1200)
                 {

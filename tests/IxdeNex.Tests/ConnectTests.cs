@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using PlcSimulator;
 
@@ -35,13 +36,19 @@ namespace IxdeNex.Tests
 
         [Theory]
         [MemberData(nameof(Communicators.All), MemberType = typeof(Communicators))]
-        public void Connect_ToPlcSimulator_IsConnected(string kind)
+        public void Connect_ToPlcSimulator_IsConnected_ConnectAgainClosesThePrevious_DisconnectStays(string kind)
         {
             using PlcServer server = new PlcServer(0);
             using BaseCommunicator communicator = Communicators.Create(kind, "127.0.0.1", server.Port);
             Assert.True(communicator.Connect());
             Thread.Sleep(300);
             Assert.True(communicator.IsConnected);
+            Assert.True(communicator.Connect());
+            Thread.Sleep(300);
+            Assert.Single(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections(), c => c.RemoteEndPoint.Port == server.Port && c.State == TcpState.Established);
+            communicator.Disconnect();
+            Thread.Sleep(300);
+            Assert.False(communicator.IsConnected);
         }
     }
 }

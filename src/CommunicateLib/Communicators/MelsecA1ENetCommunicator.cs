@@ -295,9 +295,10 @@ namespace IxdeNex
         }
         private void Ping()
         {
+            var client = plc;
             Task.Run(() =>
             {
-                while (_isPing)
+                while (_isPing && client == plc)
                 {
                     try
                     {
@@ -310,6 +311,10 @@ namespace IxdeNex
                             _connected = false;
                         }
                     }
+                    catch (Exception)
+                    {
+                        _connected = false;
+                    }
                     finally
                     {
                         System.Threading.Thread.Sleep(100);
@@ -321,6 +326,7 @@ namespace IxdeNex
         {
             try
             {
+                plc?.Dispose();
                 plc = new MelsecA1ENet
                 {
                     IpAddress = _ipAddress,
@@ -336,6 +342,7 @@ namespace IxdeNex
                 {
                     LogNet.WriteError(Name, $"PLC连接失败，IP：【{_ipAddress}】，Port：【{_port}】，错误信息：【{result.Message}】");
                 }
+                _isPing = true;
                 Ping();
                 return result.IsSuccess;
             }
@@ -362,6 +369,7 @@ namespace IxdeNex
             finally
             {
                 _connected = false;
+                _isPing = false;
             }
         }
         public override void Dispose()

@@ -335,9 +335,10 @@ namespace IxdeNex
         /// </summary>
         private void Ping()
         {
+            var client = plc;
             Task.Run(() =>
             {
-                while (_isPing)
+                while (_isPing && client == plc)
                 {
                     try
                     {
@@ -349,6 +350,10 @@ namespace IxdeNex
                         {
                             _connected = false;
                         }
+                    }
+                    catch (Exception)
+                    {
+                        _connected = false;
                     }
                     finally
                     {
@@ -365,6 +370,7 @@ namespace IxdeNex
         {
             try
             {
+                plc?.Dispose();
                 plc = new ModbusTcpNet(_ipAddress, _port);
                 OperateResult result = plc.ConnectServer();
                 _connected = result.IsSuccess;
@@ -376,6 +382,7 @@ namespace IxdeNex
                 {
                     LogNet.WriteError(Name, $"PLC连接失败，IP：【{_ipAddress}】，Port：【{_port}】，错误信息：【{result.Message}】");
                 }
+                _isPing = true;
                 this.Ping();
                 return result.IsSuccess;
             }
@@ -410,6 +417,7 @@ namespace IxdeNex
             finally
             {
                 _connected = false;
+                _isPing = false;
             }
 
         }

@@ -287,9 +287,10 @@ namespace IxdeNex
         
         void Ping()
         {
+            var client = plc;
             Task.Run(() =>
             {
-                while (_isPing)
+                while (_isPing && client == plc)
                 {
                     try
                     {
@@ -303,6 +304,10 @@ namespace IxdeNex
                             _connected = false;
                         }
 
+                    }
+                    catch (Exception)
+                    {
+                        _connected = false;
                     }
                     finally
                     {
@@ -321,6 +326,7 @@ namespace IxdeNex
         {
             try
             {
+                plc?.Dispose();
                 plc = new InovanceTcpNet(_ipAddress, _port,1);
                 var result = plc.ConnectServer();
                 _connected = result.IsSuccess;
@@ -332,6 +338,7 @@ namespace IxdeNex
                 {
                     LogNet.WriteError(Name, $"PLC连接失败，IP：【{_ipAddress}】，Port：【{_port}】，错误信息：【{result.Message}】");
                 }
+                _isPing = true;
                 Ping();
                 return result.IsSuccess;
 
