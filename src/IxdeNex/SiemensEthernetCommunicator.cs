@@ -182,7 +182,7 @@ namespace IxdeNex
                     case TypeCode.String:
                         return plc.Write(address, Convert.ToString(value));
                     case TypeCode.Char:
-                        return plc.Write(address, (ushort)Convert.ToChar(value));
+                        return plc.Write(address, (byte)Convert.ToChar(value));
                     default:
                         if (value is Int32[])
                         {

@@ -40,6 +40,12 @@ namespace IxdeNex.Tests
             RoundTrip(communicator, address, true);
             RoundTrip(communicator, address, (byte)200);
             RoundTrip(communicator, address, 'Q');
+            if (kind == "Siemens")
+            {
+                Assert.True(communicator.Write("DB1.1", (byte)2));
+                RoundTrip(communicator, address, 'Q');
+                Assert.Equal((byte)2, communicator.Read<byte>("DB1.1"));
+            }
         }
 
         [Theory]
