@@ -484,7 +484,7 @@ namespace IxdeNex
             }
             catch (Exception ex)
             {
-                throw new CommunicationException($"写入数据异常,地址:【{address}】,错误信息: " + ex.Message, CommunicationErrorType.ReadFailed, null, ex);
+                throw new CommunicationException($"写入数据异常,地址:【{address}】,错误信息: " + ex.Message, CommunicationErrorType.WriteFailed, null, ex);
             }
         }
 

@@ -100,7 +100,7 @@ namespace IxdeNex
             catch (Exception ex)
             {
                 LogNet.WriteException(Name, ex.Message, ex);
-                throw new CommunicationException(ex.Message, CommunicationErrorType.Exception, null, ex);
+                throw new CommunicationException(ex.Message, CommunicationErrorType.WriteFailed, null, ex);
             }
             finally
             {
@@ -442,7 +442,7 @@ namespace IxdeNex
             }
             catch (Exception ex)
             {
-                throw new CommunicationException("写入数据异常,地址:【" + address + "】,错误信息: " + ex.Message, CommunicationErrorType.ReadFailed, null, ex);
+                throw new CommunicationException("写入数据异常,地址:【" + address + "】,错误信息: " + ex.Message, CommunicationErrorType.WriteFailed, null, ex);
             }
         }
         public override bool Write<T>(string address, T value)
@@ -509,7 +509,7 @@ namespace IxdeNex
             catch (Exception ex)
             {
                 LogNet.WriteException(Name, ex.Message, ex);
-                throw new CommunicationException(ex.Message, CommunicationErrorType.Exception, null, ex);
+                throw new CommunicationException(ex.Message, CommunicationErrorType.WriteFailed, null, ex);
             }
             finally
             {

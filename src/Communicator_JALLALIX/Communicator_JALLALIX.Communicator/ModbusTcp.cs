@@ -554,7 +554,7 @@ namespace IxdeNex
             }
             catch (Exception ex)
             {
-                throw new CommunicationException($"写入数据异常,地址:【{address}】,错误信息: " + ex.Message, CommunicationErrorType.ReadError, null, ex);
+                throw new CommunicationException($"写入数据异常,地址:【{address}】,错误信息: " + ex.Message, CommunicationErrorType.WriteError, null, ex);
             }
         }
         /// <summary>
