@@ -508,13 +508,13 @@ namespace IxdeNex
                     DateTime now = DateTime.Now;
                     while (true)
                     {
-                        OperateResult<byte[]> read = plc.Read(address, 1);
+                        OperateResult<Int16> read = plc.ReadInt16(address);
                         if (!read.IsSuccess)
                         {
                             return OperateResult.CreateFailedResult<TimeSpan>(read);
                         }
 
-                        if (read.Content[0] == Convert.ToByte(value))
+                        if ((byte)read.Content == Convert.ToByte(value))
                         {
                             return OperateResult.CreateSuccessResult<TimeSpan>(DateTime.Now - now);
                         }
