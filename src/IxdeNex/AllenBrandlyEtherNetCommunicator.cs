@@ -255,94 +255,94 @@ namespace IxdeNex
                     case TypeCode.Int32:
                         if (length > 1)
                         {
-                            return (int[])GetContent<int[]>(plc.ReadInt32(address, (ushort)length), address);
+                            return GetContent<int[]>(plc.ReadInt32(address, length), address);
                         }
                         else
                         {
-                            return (int)GetContent<int>(plc.ReadInt32(address), address);
+                            return GetContent<int>(plc.ReadInt32(address), address);
                         }
                     case TypeCode.UInt32:
                         if (length > 1)
                         {
-                            return (uint[])GetContent<uint[]>(plc.ReadUInt32(address, (ushort)length), address);
+                            return GetContent<uint[]>(plc.ReadUInt32(address, length), address);
                         }
                         else
                         {
-                            return (uint)GetContent<uint>(plc.ReadUInt32(address), address);
+                            return GetContent<uint>(plc.ReadUInt32(address), address);
                         }
                     case TypeCode.Int16:
                         if (length > 1)
                         {
-                            return (short[])GetContent<short[]>(plc.ReadInt16(address, (ushort)length), address);
+                            return GetContent<short[]>(plc.ReadInt16(address, length), address);
                         }
                         else
                         {
-                            return (short)GetContent<short>(plc.ReadInt16(address), address);
+                            return GetContent<short>(plc.ReadInt16(address), address);
                         }
 
                     case TypeCode.UInt16:
                         if (length > 1)
                         {
-                            return (ushort[])GetContent<ushort[]>(plc.ReadUInt16(address, (ushort)length), address);
+                            return GetContent<ushort[]>(plc.ReadUInt16(address, length), address);
                         }
                         else
                         {
-                            return (ushort)GetContent<ushort>(plc.ReadUInt16(address), address);
+                            return GetContent<ushort>(plc.ReadUInt16(address), address);
                         }
 
                     case TypeCode.Single:
                         if (length > 1)
                         {
-                            return (float[])GetContent<float[]>(plc.ReadFloat(address, (ushort)length), address);
+                            return GetContent<float[]>(plc.ReadFloat(address, length), address);
                         }
                         else
                         {
-                            return (float)GetContent<float>(plc.ReadFloat(address), address);
+                            return GetContent<float>(plc.ReadFloat(address), address);
                         }
 
                     case TypeCode.Double:
                         if (length > 1)
                         {
-                            return (double[])GetContent<double[]>(plc.ReadDouble(address, (ushort)length), address);
+                            return GetContent<double[]>(plc.ReadDouble(address, length), address);
                         }
                         else
                         {
-                            return (double)GetContent<double>(plc.ReadDouble(address), address);
+                            return GetContent<double>(plc.ReadDouble(address), address);
                         }
 
                     case TypeCode.Boolean:
                         if (length > 1)
                         {
-                            return (bool[])GetContent<bool[]>(plc.ReadBool(address, (ushort)length), address);
+                            return GetContent<bool[]>(plc.ReadBool(address, length), address);
                         }
                         else
                         {
-                            return (bool)GetContent<bool>(plc.ReadBool(address), address);
+                            return GetContent<bool>(plc.ReadBool(address), address);
                         }
 
                     case TypeCode.Byte:
                         if (length > 1)
                         {
-                            return (byte[])GetContent<byte[]>(plc.Read(address, (ushort)length), address);
+                            return GetContent<byte[]>(plc.Read(address, length), address);
                         }
                         else
                         {
-                            return (byte)GetContent<byte>(plc.ReadByte(address), address);
+                            return GetContent<byte>(plc.ReadByte(address), address);
                         }
 
                     case TypeCode.String:
                         if (length > 1)
                         {
-                            return (string)GetContent<string>(plc.ReadString(address, (ushort)length), address);
+                            return GetContent<string>(plc.ReadString(address, length), address);
                         }
                         else
                         {
-                            return (string)GetContent<string>(plc.ReadString(address), address);
+                            return GetContent<string>(plc.ReadString(address), address);
                         }
                     case TypeCode.Char:
                         if (length > 1)
                         {
-                            return Array.ConvertAll((byte[])GetContent<byte[]>(plc.Read(address, (ushort)length), address), b => (char)b);
+                            return Array.ConvertAll((byte[])GetContent<byte[]>(plc.Read(address, length), address), b => (char)b);
                         }
                         else
                         {
