@@ -494,8 +494,7 @@ namespace IxdeNex
         /// <returns></returns>
         public override T Read<T>(string address)
         {
-            var type = typeof(T);
-            return (T)Read(address, (Type.GetTypeCode(type)), 1);
+            return (T)Read(address, Type.GetTypeCode(typeof(T)), 1);
         }
 
         /// <summary>
@@ -507,8 +506,7 @@ namespace IxdeNex
         /// <returns></returns>
         public override T[] Read<T>(string address, ushort length)
         {
-            var type = typeof(T);
-            object data = Read(address, (Type.GetTypeCode(type)), length);
+            object data = Read(address, Type.GetTypeCode(typeof(T)), length);
             return data as T[] ?? new[] { (T)data };
         }
         /// <summary>

@@ -389,21 +389,18 @@ namespace IxdeNex
 
         public override byte[] Read(string address, int length)
         {
-            var value = plc.Read(address, (ushort)length);
-            return (byte[])GetContent<byte[]>(value, address);
+            return (byte[])GetContent<byte[]>(plc.Read(address, (ushort)length), address);
         }
 
         public override T Read<T>(string address)
         {
-            Type type = typeof(T);
-            return (T)this.Read(address, Type.GetTypeCode(type), 1);
+            return (T)this.Read(address, Type.GetTypeCode(typeof(T)), 1);
 
         }
 
         public override T[] Read<T>(string address, ushort length)
         {
-            Type type = typeof(T);
-            object data = this.Read(address, Type.GetTypeCode(type), length);
+            object data = this.Read(address, Type.GetTypeCode(typeof(T)), length);
             return data as T[] ?? new[] { (T)data };
         }
 

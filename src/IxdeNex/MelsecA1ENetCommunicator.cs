@@ -385,13 +385,11 @@ namespace IxdeNex
         }
         public override T Read<T>(string address)
         {
-            var tp = typeof(T);
-            return (T)Read(address, Type.GetTypeCode(tp));
+            return (T)Read(address, Type.GetTypeCode(typeof(T)));
         }
         public override T[] Read<T>(string address, ushort length)
         {
-            var tp = typeof(T);
-            object data = Read(address, Type.GetTypeCode(tp), length);
+            object data = Read(address, Type.GetTypeCode(typeof(T)), length);
             return data as T[] ?? new[] { (T)data };
         }
         public override object ReadAsObj(string address, string dataType)

@@ -31,7 +31,7 @@ namespace IxdeNex
         {
             string logPath = AppDomain.CurrentDomain.BaseDirectory + $"Log_PLCReadWrite\\{name}";
             _logNet = new LogNetFileSize(logPath, 10 * 1024 * 1024, 100);
-            if (!System.Net.IPAddress.TryParse(ipAddress, out System.Net.IPAddress address))
+            if (!System.Net.IPAddress.TryParse(ipAddress, out _))
             {
                 _logNet.WriteError(name, $"Ip地址错误，【{ipAddress}】");
                 throw new CommunicationException($"Ip地址错误，【{ipAddress}】", CommunicationErrorType.IpAddressError);
@@ -406,14 +406,12 @@ namespace IxdeNex
 
         public override T Read<T>(string address)
         {
-            var type = typeof(T);
-            return (T)Read(address, Type.GetTypeCode(type), 1);
+            return (T)Read(address, Type.GetTypeCode(typeof(T)), 1);
         }
 
         public override T[] Read<T>(string address, ushort length)
         {
-            var type = typeof(T);
-            object data = Read(address, Type.GetTypeCode(type), length);
+            object data = Read(address, Type.GetTypeCode(typeof(T)), length);
             return data as T[] ?? new[] { (T)data };
         }
 

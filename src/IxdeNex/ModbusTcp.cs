@@ -450,8 +450,7 @@ namespace IxdeNex
         /// <returns>返回结果集</returns>
         public override T Read<T>(string address)
         {
-            Type type = typeof(T);
-            return (T)this.Read(address, Type.GetTypeCode(type));
+            return (T)this.Read(address, Type.GetTypeCode(typeof(T)));
         }
 
         /// <summary>
@@ -463,8 +462,7 @@ namespace IxdeNex
         /// <returns>返回结果集</returns>
         public override T[] Read<T>(string address, ushort length)
         {
-            Type type = typeof(T);
-            object data = this.Read(address, Type.GetTypeCode(type), length);
+            object data = this.Read(address, Type.GetTypeCode(typeof(T)), length);
             return data as T[] ?? new[] { (T)data };
         }
 
