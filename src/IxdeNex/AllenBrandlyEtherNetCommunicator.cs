@@ -372,8 +372,8 @@ namespace IxdeNex
                 {
                     try
                     {
-                        IPStatus iPStatus = this.plc.IpAddressPing();
-                        if (iPStatus == IPStatus.Success)
+                        IPStatus ipStatus = this.plc.IpAddressPing();
+                        if (ipStatus == IPStatus.Success)
                         {
                             _connected = true;
                         }
@@ -550,8 +550,8 @@ namespace IxdeNex
         /// <returns></returns>
         public override OperateResult<TimeSpan> Wait<T>(string address, int readInterval, int waitTimeout, T value)
         {
-            var data = Type.GetTypeCode(typeof(T));
-            switch (data)
+            var code = Type.GetTypeCode(typeof(T));
+            switch (code)
             {
                 case TypeCode.Byte:
                     DateTime dateTime = DateTime.Now;

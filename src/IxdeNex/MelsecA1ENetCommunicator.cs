@@ -111,8 +111,8 @@ namespace IxdeNex
         {
             try
             {
-                var tpValue = value.GetType();
-                switch (Type.GetTypeCode(tpValue))
+                var type = value.GetType();
+                switch (Type.GetTypeCode(type))
                 {
                     case TypeCode.Int32:
                         return plc.Write(address, Convert.ToInt32(value));
@@ -168,7 +168,7 @@ namespace IxdeNex
                         {
                             return plc.Write(address, value as byte[]);
                         }
-                        throw new CommunicationException($"数据类型错误，未定义该PLC数据类型：【{tpValue.Name}】，地址：【{address}】", CommunicationErrorType.TypeError);
+                        throw new CommunicationException($"数据类型错误，未定义该PLC数据类型：【{type.Name}】，地址：【{address}】", CommunicationErrorType.TypeError);
                 }
             }
             catch (CommunicationException ex)

@@ -513,19 +513,19 @@ namespace IxdeNex
                             var content = ReadCustomer<T>(address);
                             sbResult.AppendLine($"数据写入后读取，地址：【{address}】，读取的数据：【{JsonConvert.SerializeObject(content)}】");
                             readData = content;
-                            var pis = typeof(T).GetProperties();
-                            for (int ii = 0; ii < pis.Length; ii++)
+                            var propertyInfos = typeof(T).GetProperties();
+                            for (int j = 0; j < propertyInfos.Length; j++)
                             {
-                                var pv1 = pis[ii].GetValue(value);
-                                var pv2 = pis[ii].GetValue(content);
-                                if (!System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(pv1, pv2))
+                                var value1 = propertyInfos[j].GetValue(value);
+                                var value2 = propertyInfos[j].GetValue(content);
+                                if (!System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(value1, value2))
                                 {
                                     break;
                                 }
                                 else
                                 {
                                     sbResult.AppendLine($"数据写入后读取校验成功，地址：【{address}】，写入的数据：【{JsonConvert.SerializeObject(value)}】，读取的数据：【{JsonConvert.SerializeObject(content)}】");
-                                    if (ii == pis.Length - 1)
+                                    if (j == propertyInfos.Length - 1)
                                     {
                                         return true;
                                     }

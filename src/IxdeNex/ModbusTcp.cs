@@ -503,7 +503,7 @@ namespace IxdeNex
             {
                 case TypeCode.Byte:
 
-                    DateTime now = DateTime.Now;
+                    DateTime start = DateTime.Now;
                     while (true)
                     {
                         OperateResult<Int16> read = plc.ReadInt16(address);
@@ -514,10 +514,10 @@ namespace IxdeNex
 
                         if ((byte)read.Content == Convert.ToByte(value))
                         {
-                            return OperateResult.CreateSuccessResult<TimeSpan>(DateTime.Now - now);
+                            return OperateResult.CreateSuccessResult<TimeSpan>(DateTime.Now - start);
                         }
 
-                        if (waitTimeout > 0 && (DateTime.Now - now).TotalMilliseconds > waitTimeout)
+                        if (waitTimeout > 0 && (DateTime.Now - start).TotalMilliseconds > waitTimeout)
                         {
                             return new OperateResult<TimeSpan>(StringResources.Language.CheckDataTimeout + waitTimeout);
                         }
