@@ -321,7 +321,7 @@ namespace IxdeNex
                     try
                     {
                         var result = plc.IpAddressPing();
-                        if (result == 0)
+                        if (result == System.Net.NetworkInformation.IPStatus.Success)
                         {
                             _connected = true;
                         }
